@@ -1,0 +1,59 @@
+using System;
+
+namespace Telbetec.FiscalPrinterComm
+{
+	/// <summary>
+	/// One licence record. Response layout: "name\tstate\tddMMyyyy", the licence's name, its
+	/// LicenceStateOnCloud as a number and the date it is valid to, empty when it has none.
+	/// </summary>
+	public sealed class EFoxLicenceData
+	{
+		private const string ValidToFormat = "ddMMyyyy";
+
+		public int Index {
+			get;
+		}
+
+		public string Name {
+			get;
+		}
+
+		public LicenceStateOnCloud State {
+			get;
+		}
+
+		public DateTime? ValidTo {
+			get;
+		}
+
+		/// <summary>
+		/// True when the response did not parse. The other values are then empty.
+		/// </summary>
+		public bool Invalid {
+			get;
+		}
+
+		private EFoxLicenceData(int index, string name, LicenceStateOnCloud state, DateTime? validTo, bool invalid)
+		{
+			this.Index = index;
+			this.Name = name;
+			this.State = state;
+			this.ValidTo = validTo;
+			this.Invalid = invalid;
+		}
+
+		internal static EFoxLicenceData Parse(int index, string response)
+		{
+			if (string.IsNullOrEmpty(response)) {
+				return new EFoxLicenceData(index, null, LicenceStateOnCloud.Unknown, null, true);
+			}
+			string[] array = response.Split('\t');
+			int? state;
+			DateTime? validTo;
+			if (!VariantParse.TryParseFromArray(array, 1, out state) || !VariantParse.TryParseFromArray(array, 2, out validTo, ValidToFormat, true)) {
+				return new EFoxLicenceData(index, null, LicenceStateOnCloud.Unknown, null, true);
+			}
+			return new EFoxLicenceData(index, array[0], (LicenceStateOnCloud)state.Value, validTo, false);
+		}
+	}
+}
