@@ -53,7 +53,7 @@ namespace Telbetec.FiscalPrinterComm
         /// </summary>
         private static readonly Encoding encoding = Encoding.GetEncoding(1250);
         private static readonly EFoxCulture efoxFormats = new EFoxCulture();
-        private static readonly byte[] emptyArray = new byte[0];
+        private static readonly byte[] emptyArray = new byte[1];
 
         /// <summary>
         /// 0 means closed or disposed. Every command checks it and throws ObjectDisposedException.
@@ -1430,15 +1430,15 @@ namespace Telbetec.FiscalPrinterComm
         }
 
         /// <summary>
-        /// A null string is sent as a zero-length array, never as a null pointer. Text is encoded
-        /// as Windows-1250 for the firmware.
+        /// A null string is sent as an empty zero-terminated string, never as a null pointer. Text
+        /// is encoded as Windows-1250 for the firmware, with the terminating zero byte it reads.
         /// </summary>
         private static byte[] GetBinaryData(string value)
         {
             if (value == null)
                 return emptyArray;
 
-            return encoding.GetBytes(value);
+            return encoding.GetBytes(value + "\0");
         }
 
         /// <summary>
