@@ -69,6 +69,15 @@ namespace Telbetec.FiscalPrinterComm
             this.handle = handle;
         }
 
+        /// <summary>
+        /// Starts Costura's loader once, before the driver is first used: it extracts the embedded
+        /// native library and preloads it.
+        /// </summary>
+        static FiscalPrinter()
+        {
+            Costura.AssemblyLoader.Attach();
+        }
+
         internal const int MaximalVatRateIndex = 8;
 
         /// <summary>
