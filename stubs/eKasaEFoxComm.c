@@ -64,7 +64,7 @@ static int logo_n[3];
 static struct { int type, items; long long total, due, paid, last_item; unsigned long long digest; time_t time; char tid[41]; } rec;
 static struct { int number; char id[40], okp[48]; long long total; time_t created; } last;
 static struct { char id[41]; int state; } trans[64];
-static char logbuf[512][96];
+static char logbuf[4096][96];
 static struct { int w, h, rows; } bmp[9];
 static int font[27][11];
 static struct { time_t due; int affirmed; } insp[3];
@@ -178,7 +178,7 @@ static void note(const char *format, ...)
 {
 	va_list a;
 	int n;
-	if (log_n == 512) {
+	if (log_n == 4096) {
 		return;
 	}
 	n = sprintf(logbuf[log_n], "%s ", when(now(), FULL));
