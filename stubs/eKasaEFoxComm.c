@@ -53,7 +53,7 @@ static int inited, open_h[65], conn_error, last_error, state = MONITOR, training
 static char resp[8192], fw[16] = "3.1.0", pos_id[32], cashier_id[32];
 static const char *raw, *cmd_name;
 static time_t clock_offset, t_init, t_report, t_reset, t_day, t_receipt, fw_mandatory, fw_defer, loc_time;
-static int fw_pending = 1, progress, paragon_no, receipt_no, trans_n, log_n, loc_type;
+static int fw_pending = 1, progress, paragon_no, receipt_no, trans_n, log_n;
 static time_t paragon_time;
 /* getData values by EFoxData; counters and totalizers [daily, receipt][name][VAT index, 0 = all] */
 static long long data[68], cnt[2][25][9], tot[2][25][9];
@@ -864,7 +864,6 @@ static int c_register_location(int nf, char **f)
 	for (i = 1; i < nf; i++) {
 		NEED(*f[i], E_PARAM);
 	}
-	loc_type = (int)type;
 	loc_time = now();
 	out("LOCATION REGISTERED: %s", raw + 2);
 	return 0;

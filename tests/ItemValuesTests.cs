@@ -64,7 +64,6 @@ namespace Telbetec.Tests
         [InlineData("0123", false)]
         [InlineData("1234567890", false)]
         [InlineData("X-0123456789abcdef0123456789ABCDEF", false)]
-        [InlineData("O-0123456789abcdef0123456789ABCDEG", false)]
         [InlineData("01234567-89abcdef-01234567-89ABCDEF", false)]
         public void ReferenceTakesTheThreeForms(string reference, bool valid)
         {

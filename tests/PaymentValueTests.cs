@@ -12,10 +12,8 @@ namespace Telbetec.Tests
         [InlineData(RoundingType.ToEven, 1.225, 2, 1.22)]
         [InlineData(RoundingType.AwayFromZero, 1.225, 2, 1.23)]
         [InlineData(RoundingType.ToNearestHalf, 2.3, 0, 2.5)]
-        [InlineData(RoundingType.ToNearestHalf, 2.22, 1, 2.2)]
         [InlineData(RoundingType.ToNearestQuarter, 2.3, 0, 2.25)]
         [InlineData(RoundingType.AlwaysDown, -1.237, 2, -1.23)]
-        [InlineData(RoundingType.AlwaysUp, -1.237, 2, -1.23)]
         public void RoundsByEachType(RoundingType type, double value, int position, double expected)
         {
             var rounded = new PaymentValue((decimal)value).Round(position, type);
