@@ -300,15 +300,11 @@ static void set_transaction(const char *id, int st)
    totalizer, for its VAT index and for all; sign is its effect on the receipt total. */
 static void account(int counter, int totalizer, int vatId, long long value, int sign)
 {
-	int i;
-	for (i = 0; i < 2; i++) {
-		int v = i ? vatId : 0;
-		if (i && !vatId) {
-			break;
-		}
-		cnt[1][counter][v]++;
-		tot[1][totalizer][v] += totalizer ? value : 0;
-		tot[1][1][v] += sign * value;
+	int i, v[2] = { 0, vatId };
+	for (i = 0; i < (vatId ? 2 : 1); i++) {
+		cnt[1][counter][v[i]]++;
+		tot[1][totalizer][v[i]] += totalizer ? value : 0;
+		tot[1][1][v[i]] += sign * value;
 	}
 	rec.total += sign * value;
 }
