@@ -1017,11 +1017,8 @@ static int c_void(int nf, char **f)
 	return 0;
 }
 
-static int c_simple(int nf, char **f)
+static int simple_command(int i)
 {
-	int i;
-	for (i = 0; strcasecmp(simple[i], cmd_name); i++) {
-	}
 	NEED(state == MONITOR || i == 0 || i == 6 || i == 7 || i == 8, E_STATE);
 	switch (i) {
 	case 0:
@@ -1079,11 +1076,16 @@ static const struct { const char *name; int (*run)(int, char **); } commands[] =
 	{ "SetPaymentType", c_set_payment_type }, { "SetPosId", c_pos }, { "SetProperty", c_set_property }, { "PrintRecVoid", c_void }
 };
 
+static int is_open(int h)
+{
+	return h > 0 && h < 65 && open_h[h];
+}
+
 static int valid(int h)
 {
 	init();
 	resp[0] = 0;
-	return h > 0 && h < 65 && open_h[h];
+	return is_open(h);
 }
 
 static int done(const char *what, int result)
@@ -1144,7 +1146,7 @@ API int Disconnect(int h)
 API int GetLastComError(int h)
 {
 	init();
-	return h == 0 ? conn_error : h > 0 && h < 65 && open_h[h] ? last_error : E_HANDLE;
+	return h == 0 ? conn_error : is_open(h) ? last_error : E_HANDLE;
 }
 
 static int copy_text(const char *text, char *buf, int len)
@@ -1174,7 +1176,7 @@ API int GetErrorText(int h, int language, int code, char *buf, int len)
 API int GetLastCommandResponse(int h, char *buf, int len)
 {
 	init();
-	if (!(h > 0 && h < 65 && open_h[h])) {
+	if (!is_open(h)) {
 		return E_HANDLE;
 	}
 	return copy_text(resp, buf, len);
@@ -1207,7 +1209,7 @@ API int SendCommand(int h, const char *name, const char *params)
 	}
 	for (i = 0; i < sizeof simple / sizeof simple[0]; i++) {
 		if (!strcasecmp(simple[i], cmd_name)) {
-			return done(cmd_name, c_simple(nf, f));
+			return done(cmd_name, simple_command((int)i));
 		}
 	}
 	for (i = 0; i < sizeof commands / sizeof commands[0]; i++) {

@@ -44,10 +44,8 @@ namespace Telbetec.FiscalPrinterComm
 
 		internal static EFoxLicenceData Parse(int index, string response)
 		{
-			if (string.IsNullOrEmpty(response)) {
-				return new EFoxLicenceData(index, null, LicenceStateOnCloud.Unknown, null, true);
-			}
-			string[] array = response.Split('\t');
+			// A null response splits into one empty field, which does not parse either.
+			string[] array = (response ?? "").Split('\t');
 			int? state;
 			DateTime? validTo;
 			if (!VariantParse.TryParseFromArray(array, 1, out state) || !VariantParse.TryParseFromArray(array, 2, out validTo, ValidToFormat, true)) {
