@@ -15,7 +15,7 @@ namespace Telbetec.Tests
     {
         // The stand-in's own error codes.
         private const int WrongState = -101, BadParameter = -103, OutOfRange = -104, NotPaid = -105;
-        private const int InvalidHandle = -106, ReadOnly = -107, NoData = -108, ConnectionFailed = -201;
+        private const int ReadOnly = -107, NoData = -108, ConnectionFailed = -201;
 
         private static FiscalPrinter Connect()
         {
@@ -39,7 +39,7 @@ namespace Telbetec.Tests
             Assert.True(FiscalPrinter.TryConnectRS232("/dev/ttyS0", 115200, 0, out var rs232, out var code, out var text, out var system));
             Assert.Equal(0, code);
             Assert.Equal("No error", text);
-            Assert.NotNull(system);
+            Assert.Equal("", system);
             Assert.True(FiscalPrinter.TryConnectUsb("/dev/ttyACM0", out var usb, out _, out _, out _));
             Assert.True(FiscalPrinter.TryConnectTcp("localhost", out var tcp, out _, out _, out _));
 
@@ -50,6 +50,7 @@ namespace Telbetec.Tests
             usb.Dispose();
             Assert.Throws<ObjectDisposedException>(() => usb.GetLastCommunicationError());
             Assert.Equal(0, tcp.SendSimpleCommand(SimpleCommand.SoundImmediate));
+            Assert.Equal("", tcp.LastCommandSystemException);
             tcp.Dispose();
         }
 
@@ -227,7 +228,8 @@ namespace Telbetec.Tests
                 Assert.Equal("€", symbol);
                 Assert.Equal(ReadOnly, printer.SetProperty(EFoxProperty.SerialNumber, "X"));
                 Assert.Equal(OutOfRange, printer.GetProperty((EFoxProperty)25, out string _));
-                Assert.Equal(FiscalPrinter.WrapperInternalCodeValueParsingError, printer.GetProperty(EFoxProperty.ManufacturerName, out int _));
+                Assert.Equal(FiscalPrinter.WrapperInternalCodeValueParsingError, printer.GetProperty(EFoxProperty.ManufacturerName, out int name));
+                Assert.Equal(-1, name);
             }
         }
 
@@ -278,6 +280,9 @@ namespace Telbetec.Tests
                 Assert.Equal("Cheque", name);
 #pragma warning disable 618
                 Assert.Equal(0, printer.SetPaymentType(3, "Check"));
+                printer.GetData(EFoxData.TenderName, 3, out name);
+                Assert.Equal("Check", name);
+                Assert.Equal(OutOfRange, printer.GetData(EFoxData.TenderName, -1, out _));
 #pragma warning restore 618
                 printer.GetPaymentEntry(3, out type, out name);
                 Assert.Equal(PaymentType.Cheque, type);
@@ -511,7 +516,7 @@ namespace Telbetec.Tests
             Assert.Equal(1, opened);
             Assert.Equal(OutOfRange, printer.OpenDrawer(4));
             printer.CloseConnection();
-            Assert.Equal(InvalidHandle, printer.OpenDrawer(1));
+            Assert.Throws<ObjectDisposedException>(() => printer.OpenDrawer(1));
         }
 
         [Fact]

@@ -330,9 +330,7 @@ namespace Telbetec.FiscalPrinterComm
         public int GetData(EFoxData dataId, int optData, out string value)
         {
             string arguments;
-            // optData of 0 or below is left out and only a trailing tab is sent. So -1, the "last
-            // document" value, is never transmitted.
-            if (optData > 0)
+            if (optData != 0)
                 arguments = string.Format(efoxFormats, TwoParametersFormat, (int)dataId, optData);
             else
                 arguments = string.Format(efoxFormats, "{0}\t", (int)dataId);
@@ -551,8 +549,7 @@ namespace Telbetec.FiscalPrinterComm
         {
             var returnValue = GetProperty(property, out string response);
 
-            // value is -1 only on a command error. On a parse error it is whatever TryParse
-            // leaves, which is 0.
+            // value is -1 on a command error and on a parse error.
             if (returnValue != 0)
             {
                 value = -1;
@@ -562,7 +559,10 @@ namespace Telbetec.FiscalPrinterComm
             // NumberStyles.None rejects signs and whitespace, so a property such as "-1" or " 5"
             // is reported as a parsing error.
             if (!int.TryParse(response, NumberStyles.None, efoxFormats, out value))
+            {
+                value = -1;
                 return WrapperInternalCodeValueParsingError;
+            }
 
             return 0;
         }
@@ -796,9 +796,7 @@ namespace Telbetec.FiscalPrinterComm
         {
             var kickData = drawer.ToString(efoxFormats);
 
-            // This goes straight to the native call, so the disposed check and
-            // LastCommandSystemException update of SendPrinterCommand do not happen here.
-            return NativeMethods.SendCommand(handle, GetBinaryData("OpenDrawer"), GetBinaryData(kickData));
+            return SendPrinterCommand("OpenDrawer", kickData);
         }
 
         /// <summary>
