@@ -5,6 +5,7 @@
  * kernel32.dll at it. Mono passes the strings of CharSet.Unicode as UTF-16LE.
  */
 #include <dlfcn.h>
+#include <errno.h>
 #include <stdint.h>
 #include <stdio.h>
 
@@ -36,6 +37,7 @@ static void to_utf8(const uint16_t *text, char *out, size_t size)
 API int SetDllDirectoryW(const uint16_t *path)
 {
 	to_utf8(path, directory, sizeof directory);
+	errno = 0;
 	return 1;
 }
 
@@ -47,14 +49,22 @@ API unsigned int SetErrorMode(unsigned int mode)
 	return previous;
 }
 
-/* Loads the library and returns its handle, or null when it cannot be loaded. */
+/*
+ * Loads the library and returns its handle, or null when it cannot be loaded. Mono keeps errno
+ * as the last error of these imports, so a load that succeeds leaves none.
+ */
 API void *LoadLibraryW(const uint16_t *name)
 {
 	char file[4096], path[8192];
+	void *library;
 	to_utf8(name, file, sizeof file);
 	if (file[0] != '/' && directory[0]) {
 		snprintf(path, sizeof path, "%s/%s", directory, file);
-		return dlopen(path, RTLD_NOW);
+		library = dlopen(path, RTLD_NOW);
+	} else {
+		library = dlopen(file, RTLD_NOW);
 	}
-	return dlopen(file, RTLD_NOW);
+	if (library)
+		errno = 0;
+	return library;
 }
