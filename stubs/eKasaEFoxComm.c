@@ -439,10 +439,19 @@ static void report(const char *kind)
 	state = MONITOR;
 }
 
+/* Bitmap memory left free by every bitmap but the one at index except (0 counts them all). */
+static int bitmap_free(long long except)
+{
+	int k, free = 65536;
+	for (k = 1; k < 9; k++) {
+		free -= k == except ? 0 : (bmp[k].w + 7) / 8 * bmp[k].h;
+	}
+	return free;
+}
+
 static const char *prop_value(int i)
 {
 	static char buf[32];
-	int k, used = 0;
 	switch (props[i].id) {
 	case 1: sprintf(buf, "%d", state); return buf;
 	case 3: return day_open ? "1" : "0";
@@ -451,12 +460,7 @@ static const char *prop_value(int i)
 	case 9: return fw;
 	case 18: case 19: sprintf(buf, "%d", logo_n[props[i].id - 17]); return buf;
 	case 21: return money(state == ENDING ? rec.paid - rec.due : 0);
-	case 30:
-		for (k = 1; k < 9; k++) {
-			used += (bmp[k].w + 7) / 8 * bmp[k].h;
-		}
-		sprintf(buf, "%d", 65536 - used);
-		return buf;
+	case 30: sprintf(buf, "%d", bitmap_free(0)); return buf;
 	case 84: return fw_pending ? when(fw_mandatory, FULL) : "";
 	case 88: case 90: return "0";
 	case 89: return "2";
@@ -886,7 +890,7 @@ static int c_reset_inspection(int nf, char **f)
 static int c_bitmap(int nf, char **f)
 {
 	long long index, row;
-	int w, h, n, k, free = 65536;
+	int w, h, n;
 	size_t len;
 	NEED(state == MONITOR, E_STATE);
 	NUM(0, 1, 8, index);
@@ -894,10 +898,7 @@ static int c_bitmap(int nf, char **f)
 	NEED(nf == 3, E_PARAM);
 	if (row == 0) {
 		NEED(sscanf(f[2], "%d;%d%n", &w, &h, &n) == 2 && !f[2][n], E_PARAM);
-		for (k = 1; k < 9; k++) {
-			free -= k == index ? 0 : (bmp[k].w + 7) / 8 * bmp[k].h;
-		}
-		NEED((w == 0 && h == 0) || (w > 0 && w <= 512 && h > 0 && h <= 512 && (w + 7) / 8 * h <= free), E_PARAM);
+		NEED((w == 0 && h == 0) || (w > 0 && w <= 512 && h > 0 && h <= 512 && (w + 7) / 8 * h <= bitmap_free(index)), E_PARAM);
 		bmp[index].w = w;
 		bmp[index].h = h;
 		bmp[index].rows = 0;
