@@ -1176,7 +1176,7 @@ namespace Telbetec.FiscalPrinterComm
             using (var workingBmp = new Bitmap(image, new Size(width, height)))
             {
                 var rect = new Rectangle(0, 0, width, height);
-                var data = workingBmp.LockBits(rect, ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);
+                var data = workingBmp.LockBits(rect, ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
 
                 var ptr = data.Scan0;
                 // Stride may include padding beyond width*4 bytes. Those padding bytes are also
