@@ -3,7 +3,7 @@
  * driver and talks to no device: one printer is kept in memory, computed from what it was sent.
  * What the printer prints (receipts, documents, barcodes, reports, display text) goes to
  * standard output as it was received, in Windows-1250. It exports the functions that
- * NativeMethods (001_TelbetecFiscalPrinterComm/src/ecrcomcs.cs) declares; the library's project
+ * NativeMethods (Telbetec.FiscalPrinterComm/src/ecrcomcs.cs) declares; the library's project
  * builds it with gcc into libeKasaEFoxComm.so, the name Mono finds for that DllImport.
  * Amounts and quantities of the *Num functions are thousandths; those of commands are text.
  */
