@@ -19,7 +19,7 @@ namespace Telbetec.FiscalPrinterComm
 
 		public string NativeLibraryName {
 			get;
-		} = "eKasaEFoxComm.dll";
+		} = NativeLibraryNameConstant;
 
 		public Version NativeLibraryVersion {
 			get;
@@ -38,7 +38,7 @@ namespace Telbetec.FiscalPrinterComm
 		public static LibraryInformation ReadLibraryInformation()
 		{
 			Assembly executingAssembly = typeof(LibraryInformation).Assembly;
-			string resourceFileName = LibraryInformation.GetResourceFileName(executingAssembly, "eKasaEFoxComm.dll");
+			string resourceFileName = LibraryInformation.GetResourceFileName(executingAssembly, NativeLibraryNameConstant);
 			Version nativeLibraryVersion;
 			// The native version stays null when the resource is missing, or when the scan reaches
 			// the end without a valid block.
@@ -57,33 +57,32 @@ namespace Telbetec.FiscalPrinterComm
 		private static string GetResourceFileName(Assembly sourceAssembly, string file)
 		{
 			string[] manifestResourceNames = sourceAssembly.GetManifestResourceNames();
-			string[] array = manifestResourceNames;
-			foreach (string text in array) {
+			foreach (string resourceName in manifestResourceNames) {
 				// Matched by suffix, ignoring case, and the first match wins.
-				if (text.EndsWith(file, StringComparison.OrdinalIgnoreCase)) {
-					return text;
+				if (resourceName.EndsWith(file, StringComparison.OrdinalIgnoreCase)) {
+					return resourceName;
 				}
 			}
 			return null;
 		}
 
-		private static Version GetVersionInfo(uint value, BinaryReader br)
+		private static Version GetVersionInfo(uint structureVersion, BinaryReader br)
 		{
 			// After the signature comes a format word of 65536, then two words, then the same two
 			// words again. Any mismatch rejects the block.
-			if (value != 65536) {
+			if (structureVersion != versionStructureVersion) {
 				return null;
 			}
-			uint value2 = br.ReadUInt32();
-			uint value3 = br.ReadUInt32();
-			uint num = br.ReadUInt32();
-			uint num2 = br.ReadUInt32();
-			if (value2 != num || value3 != num2) {
+			uint fileVersionHigh = br.ReadUInt32();
+			uint fileVersionLow = br.ReadUInt32();
+			uint productVersionHigh = br.ReadUInt32();
+			uint productVersionLow = br.ReadUInt32();
+			if (fileVersionHigh != productVersionHigh || fileVersionLow != productVersionLow) {
 				return null;
 			}
 			// Each word holds two 16-bit parts, high then low. For example, 0x00020005 gives 2 and
 			// 5.
-			return new Version((int)(value2 >> 16), (int)(ushort)value2, (int)(value3 >> 16), (int)(ushort)value3);
+			return new Version((int)(fileVersionHigh >> 16), (ushort)fileVersionHigh, (int)(fileVersionLow >> 16), (ushort)fileVersionLow);
 		}
 
 		private static Version LoadVersion(Assembly asm, string name)
@@ -94,10 +93,10 @@ namespace Telbetec.FiscalPrinterComm
 				// Reads in 4-byte steps from the start, so the signature is found only at offsets
 				// that are multiples of four. A short tail throws EndOfStreamException.
 				while (binaryReader.PeekChar() >= 0 && result == null) {
-					uint num = binaryReader.ReadUInt32();
-					while (num == 4277077181u) {
-						num = binaryReader.ReadUInt32();
-						result = LibraryInformation.GetVersionInfo(num, binaryReader);
+					uint word = binaryReader.ReadUInt32();
+					while (word == versionStructureSignature) {
+						word = binaryReader.ReadUInt32();
+						result = LibraryInformation.GetVersionInfo(word, binaryReader);
 					}
 				}
 				return result;
