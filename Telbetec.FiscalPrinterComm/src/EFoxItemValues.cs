@@ -19,7 +19,7 @@ namespace Telbetec.FiscalPrinterComm
 
 		private const int minNameLength = 1;
 
-		private const int noTextAlowedMinimum = 0;
+		private const int noTextAllowedMinimum = 0;
 
 		private string name;
 
@@ -51,7 +51,7 @@ namespace Telbetec.FiscalPrinterComm
 				}
 				// Null is rejected first so it raises ArgumentNullException. After that the name
 				// must be 1 to 80 characters.
-				if (!EFoxItemValues.IsValidText(value, 1, 80)) {
+				if (!EFoxItemValues.IsValidText(value, minNameLength, maxTextLength)) {
 					throw new ArgumentOutOfRangeException("value");
 				}
 				this.name = value;
@@ -78,7 +78,7 @@ namespace Telbetec.FiscalPrinterComm
 			}
 			set {
 				// Null or empty passes because the minimum length here is 0.
-				if (!EFoxItemValues.IsValidText(value, 0, 80)) {
+				if (!EFoxItemValues.IsValidText(value, noTextAllowedMinimum, maxTextLength)) {
 					throw new ArgumentOutOfRangeException("value");
 				}
 				this.postLine = value;
@@ -90,7 +90,7 @@ namespace Telbetec.FiscalPrinterComm
 				return this.preLine;
 			}
 			set {
-				if (!EFoxItemValues.IsValidText(value, 0, 80)) {
+				if (!EFoxItemValues.IsValidText(value, noTextAllowedMinimum, maxTextLength)) {
 					throw new ArgumentOutOfRangeException("value");
 				}
 				this.preLine = value;
@@ -103,7 +103,7 @@ namespace Telbetec.FiscalPrinterComm
 			}
 			set {
 				// Both bounds are exclusive: 0 and 1000000 are rejected, 999999.99 is accepted.
-				if (value <= 0m || value >= 1000000m) {
+				if (value <= 0m || value >= maxPrice) {
 					throw new ArgumentOutOfRangeException("value");
 				}
 				this.totalPrice = value;
@@ -115,7 +115,7 @@ namespace Telbetec.FiscalPrinterComm
 				return this.quantity;
 			}
 			set {
-				if (value <= 0m || value >= 1000000m) {
+				if (value <= 0m || value >= maxQuantity) {
 					throw new ArgumentOutOfRangeException("value");
 				}
 				this.quantity = value;
@@ -141,7 +141,7 @@ namespace Telbetec.FiscalPrinterComm
 				return this.unitName;
 			}
 			set {
-				if (!EFoxItemValues.IsValidText(value, 0, 3)) {
+				if (!EFoxItemValues.IsValidText(value, noTextAllowedMinimum, maxUnitLength)) {
 					throw new ArgumentOutOfRangeException("value");
 				}
 				this.unitName = value;
@@ -154,7 +154,7 @@ namespace Telbetec.FiscalPrinterComm
 			}
 			set {
 				// Here the upper bound is inclusive, so 1000000 is accepted.
-				if (value <= 0m || value > 1000000m) {
+				if (value <= 0m || value > maxPrice) {
 					throw new ArgumentOutOfRangeException("value");
 				}
 				this.unitPrice = value;
@@ -166,7 +166,7 @@ namespace Telbetec.FiscalPrinterComm
 				return this.vatId;
 			}
 			set {
-				if (value <= 0 || value > 8) {
+				if (value <= 0 || value > FiscalPrinter.MaximalVatRateIndex) {
 					throw new ArgumentOutOfRangeException("value");
 				}
 				this.vatId = value;
@@ -178,13 +178,13 @@ namespace Telbetec.FiscalPrinterComm
 			if (name == null) {
 				throw new ArgumentNullException("name");
 			}
-			if (!EFoxItemValues.IsValidText(name, 1, 80)) {
+			if (!EFoxItemValues.IsValidText(name, minNameLength, maxTextLength)) {
 				throw new ArgumentOutOfRangeException("name");
 			}
-			if (price <= 0m || price >= 1000000m) {
+			if (price <= 0m || price >= maxPrice) {
 				throw new ArgumentOutOfRangeException("price");
 			}
-			if (vatId <= 0 || vatId > 8) {
+			if (vatId <= 0 || vatId > FiscalPrinter.MaximalVatRateIndex) {
 				throw new ArgumentOutOfRangeException("vatId");
 			}
 			this.name = name;
@@ -216,9 +216,8 @@ namespace Telbetec.FiscalPrinterComm
 			if (text.Length > maxLength) {
 				return false;
 			}
-			string text2 = text;
-			for (int i = 0; i < text2.Length; i++) {
-				char c = text2[i];
+			for (int i = 0; i < text.Length; i++) {
+				char c = text[i];
 				// Any control character, including tab and newline, rejects the whole text.
 				if (char.IsControl(c)) {
 					return false;
