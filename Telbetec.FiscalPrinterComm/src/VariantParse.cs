@@ -69,12 +69,12 @@ namespace Telbetec.FiscalPrinterComm
 				value = null;
 				return true;
 			}
-			DateTime value2;
-			if (!DateTime.TryParseExact(text, format, CultureInfo.InvariantCulture, DateTimeStyles.AssumeLocal, out value2)) {
+			DateTime parsed;
+			if (!DateTime.TryParseExact(text, format, CultureInfo.InvariantCulture, DateTimeStyles.AssumeLocal, out parsed)) {
 				value = null;
 				return false;
 			}
-			value = value2;
+			value = parsed;
 			return true;
 		}
 
@@ -85,12 +85,12 @@ namespace Telbetec.FiscalPrinterComm
 				value = null;
 				return false;
 			}
-			int value2;
-			if (!int.TryParse(text, NumberStyles.None, CultureInfo.InvariantCulture, out value2)) {
+			int parsed;
+			if (!int.TryParse(text, NumberStyles.None, CultureInfo.InvariantCulture, out parsed)) {
 				value = null;
 				return false;
 			}
-			value = value2;
+			value = parsed;
 			return true;
 		}
 
