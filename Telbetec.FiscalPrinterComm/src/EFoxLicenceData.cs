@@ -45,13 +45,13 @@ namespace Telbetec.FiscalPrinterComm
 		internal static EFoxLicenceData Parse(int index, string response)
 		{
 			// A null response splits into one empty field, which does not parse either.
-			string[] array = (response ?? "").Split('\t');
+			string[] fields = (response ?? "").Split('\t');
 			int? state;
 			DateTime? validTo;
-			if (!VariantParse.TryParseFromArray(array, 1, out state) || !VariantParse.TryParseFromArray(array, 2, out validTo, ValidToFormat, true)) {
+			if (!VariantParse.TryParseFromArray(fields, 1, out state) || !VariantParse.TryParseFromArray(fields, 2, out validTo, ValidToFormat, true)) {
 				return new EFoxLicenceData(index, null, LicenceStateOnCloud.Unknown, null, true);
 			}
-			return new EFoxLicenceData(index, array[0], (LicenceStateOnCloud)state.Value, validTo, false);
+			return new EFoxLicenceData(index, fields[0], (LicenceStateOnCloud)state.Value, validTo, false);
 		}
 	}
 }

@@ -35,13 +35,13 @@ namespace Telbetec.FiscalPrinterComm
 			if (string.IsNullOrEmpty(response)) {
 				return false;
 			}
-			string[] array = response.Split('\t');
+			string[] fields = response.Split('\t');
 			int? receiptNumber;
 			// Seven fields are needed: fewer would make RegisteredDocumentInfo.TryParse throw.
-			if (array.Length < 7 || !VariantParse.TryParseFromArray(array, 4, out receiptNumber)) {
+			if (fields.Length < 7 || !VariantParse.TryParseFromArray(fields, 4, out receiptNumber)) {
 				return false;
 			}
-			info = new EFoxRegisteredReceiptInfo(RegisteredDocumentInfo.TryParse(response), receiptNumber.Value, array[5], array[6]);
+			info = new EFoxRegisteredReceiptInfo(RegisteredDocumentInfo.TryParse(response), receiptNumber.Value, fields[5], fields[6]);
 			return true;
 		}
 	}

@@ -26,13 +26,13 @@ namespace Telbetec.FiscalPrinterComm
 		internal static bool TryParse(string response, InspectionRequestType getType, out EFoxServiceEventInfo info)
 		{
 			info = null;
-			string[] array = response.Split('\t');
+			string[] fields = response.Split('\t');
 			InspectionRequestType requestType;
 			DateTime? dueDateTime;
-			if (!VariantParse.TryParse(array, 0, out requestType) || (getType != InspectionRequestType.Fired && requestType != getType)) {
+			if (!VariantParse.TryParse(fields, 0, out requestType) || (getType != InspectionRequestType.Fired && requestType != getType)) {
 				return false;
 			}
-			if (!VariantParse.TryParseFromArray(array, 1, out dueDateTime, FiscalPrinter.InspectionDateTimeFormat, false)) {
+			if (!VariantParse.TryParseFromArray(fields, 1, out dueDateTime, FiscalPrinter.InspectionDateTimeFormat, false)) {
 				return false;
 			}
 			info = new EFoxServiceEventInfo(requestType, dueDateTime.Value);

@@ -26,12 +26,12 @@ namespace Telbetec.FiscalPrinterComm
 			if (string.IsNullOrEmpty(response)) {
 				return false;
 			}
-			string[] array = response.Split('\t');
+			string[] fields = response.Split('\t');
 			int? value;
-			if (!VariantParse.TryParseFromArray(array, 1, out value)) {
+			if (!VariantParse.TryParseFromArray(fields, 1, out value)) {
 				return false;
 			}
-			info = new EFoxTransactionInfo(array[0], (EFoxTransactionState)value.Value);
+			info = new EFoxTransactionInfo(fields[0], (EFoxTransactionState)value.Value);
 			return true;
 		}
 	}

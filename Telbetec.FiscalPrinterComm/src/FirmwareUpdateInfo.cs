@@ -28,12 +28,12 @@ namespace Telbetec.FiscalPrinterComm
 			if (string.IsNullOrEmpty(response)) {
 				return null;
 			}
-			string[] array = response.Split('\t');
+			string[] fields = response.Split('\t');
 			bool pending;
 			string version;
 			DateTime? mandatoryDateTime;
 			// No pending update and a response that does not parse both give null.
-			if (!VariantParse.TryParse(array, 0, out pending) || !pending || !VariantParse.TryGetValueFromArray(array, 1, out version) || !VariantParse.TryParseFromArray(array, 2, out mandatoryDateTime, RegisteredDocumentInfo.DateTimeFormat, false)) {
+			if (!VariantParse.TryParse(fields, 0, out pending) || !pending || !VariantParse.TryGetValueFromArray(fields, 1, out version) || !VariantParse.TryParseFromArray(fields, 2, out mandatoryDateTime, RegisteredDocumentInfo.DateTimeFormat, false)) {
 				return null;
 			}
 			return new FirmwareUpdateInfo(version, mandatoryDateTime.Value);

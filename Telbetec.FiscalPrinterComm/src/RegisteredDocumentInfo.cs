@@ -38,16 +38,16 @@ namespace Telbetec.FiscalPrinterComm
 			if (string.IsNullOrEmpty(response)) {
 				return null;
 			}
-			int num = 0;
+			int index = 0;
 			// The response must hold at least four tab-separated fields. Fewer make the indexing
 			// below throw.
-			string[] array = response.Split('\t');
+			string[] fields = response.Split('\t');
 			// An unparsable time gives null. An unparsable status or code falls back to 0.
-			DateTime? createdDateTime = VariantParse.TryParseDateTime(array[num++], "ddMMyyyyHHmmss");
-			ServerRegistrationStatus registrationStatus = (ServerRegistrationStatus)VariantParse.TryParseInt(array[num++], 0);
-			int serverErrorCode = VariantParse.TryParseInt(array[num++], 0);
+			DateTime? createdDateTime = VariantParse.TryParseDateTime(fields[index++], DateTimeFormat);
+			ServerRegistrationStatus registrationStatus = (ServerRegistrationStatus)VariantParse.TryParseInt(fields[index++], 0);
+			int serverErrorCode = VariantParse.TryParseInt(fields[index++], 0);
 			// The fourth field is the message. Any fields after it are dropped.
-			return new RegisteredDocumentInfo(createdDateTime, registrationStatus, serverErrorCode, array[num]);
+			return new RegisteredDocumentInfo(createdDateTime, registrationStatus, serverErrorCode, fields[index]);
 		}
 	}
 }
