@@ -56,12 +56,12 @@ namespace Costura
 		private static Assembly ReadExistingAssembly(AssemblyName name)
 		{
 			Assembly[] assemblies = AppDomain.CurrentDomain.GetAssemblies();
-			foreach (Assembly result in assemblies) {
-				AssemblyName name2 = result.GetName();
+			foreach (Assembly assembly in assemblies) {
+				AssemblyName loadedName = assembly.GetName();
 				// Only the simple name and culture are compared, so a loaded assembly of any
 				// version satisfies the request.
-				if (string.Equals(name2.Name, name.Name, StringComparison.InvariantCultureIgnoreCase) && string.Equals(CultureToString(name2.CultureInfo), CultureToString(name.CultureInfo), StringComparison.InvariantCultureIgnoreCase)) {
-					return result;
+				if (string.Equals(loadedName.Name, name.Name, StringComparison.InvariantCultureIgnoreCase) && string.Equals(CultureToString(loadedName.CultureInfo), CultureToString(name.CultureInfo), StringComparison.InvariantCultureIgnoreCase)) {
+					return assembly;
 				}
 			}
 			return null;
@@ -71,37 +71,37 @@ namespace Costura
 		{
 			// Lookup keys are the lowercased name, with the culture name prefixed for satellite
 			// assemblies.
-			string text = requestedAssemblyName.Name.ToLowerInvariant();
+			string name = requestedAssemblyName.Name.ToLowerInvariant();
 			if (requestedAssemblyName.CultureInfo != null && !string.IsNullOrEmpty(requestedAssemblyName.CultureInfo.Name)) {
-				text = requestedAssemblyName.CultureInfo.Name + "." + text;
+				name = requestedAssemblyName.CultureInfo.Name + "." + name;
 			}
 			// Probes the base folder before the bitness subfolder, and .dll before .exe in each.
-			string text2 = ((IntPtr.Size == 8) ? "64" : "32");
-			string text3 = Path.Combine(tempBasePath, text + ".dll");
-			if (File.Exists(text3)) {
-				return Assembly.LoadFile(text3);
+			string bitness = ((IntPtr.Size == 8) ? "64" : "32");
+			string assemblyPath = Path.Combine(tempBasePath, name + ".dll");
+			if (File.Exists(assemblyPath)) {
+				return Assembly.LoadFile(assemblyPath);
 			}
-			text3 = Path.ChangeExtension(text3, "exe");
-			if (File.Exists(text3)) {
-				return Assembly.LoadFile(text3);
+			assemblyPath = Path.ChangeExtension(assemblyPath, "exe");
+			if (File.Exists(assemblyPath)) {
+				return Assembly.LoadFile(assemblyPath);
 			}
-			text3 = Path.Combine(Path.Combine(tempBasePath, text2), text + ".dll");
-			if (File.Exists(text3)) {
-				return Assembly.LoadFile(text3);
+			assemblyPath = Path.Combine(Path.Combine(tempBasePath, bitness), name + ".dll");
+			if (File.Exists(assemblyPath)) {
+				return Assembly.LoadFile(assemblyPath);
 			}
-			text3 = Path.ChangeExtension(text3, "exe");
-			if (File.Exists(text3)) {
-				return Assembly.LoadFile(text3);
+			assemblyPath = Path.ChangeExtension(assemblyPath, "exe");
+			if (File.Exists(assemblyPath)) {
+				return Assembly.LoadFile(assemblyPath);
 			}
 			return null;
 		}
 
 		private static void CopyTo(Stream source, Stream destination)
 		{
-			byte[] array = new byte[81920];
+			byte[] buffer = new byte[81920];
 			int count;
-			while ((count = source.Read(array, 0, array.Length)) != 0) {
-				destination.Write(array, 0, count);
+			while ((count = source.Read(buffer, 0, buffer.Length)) != 0) {
+				destination.Write(buffer, 0, count);
 			}
 		}
 
@@ -125,7 +125,7 @@ namespace Costura
 
 		private static Stream LoadStream(Dictionary<string, string> resourceNames, string name)
 		{
-			string fullName = default(string);
+			string fullName;
 			if (resourceNames.TryGetValue(name, out fullName)) {
 				return LoadStream(fullName);
 			}
@@ -135,28 +135,28 @@ namespace Costura
 		private static byte[] ReadStream(Stream stream)
 		{
 			// Needs a stream whose Length is known.
-			byte[] array = new byte[stream.Length];
-			stream.Read(array, 0, array.Length);
-			return array;
+			byte[] data = new byte[stream.Length];
+			stream.Read(data, 0, data.Length);
+			return data;
 		}
 
 		private static Assembly ReadFromEmbeddedResources(Dictionary<string, string> assemblyNames, Dictionary<string, string> symbolNames, AssemblyName requestedAssemblyName)
 		{
-			string text = requestedAssemblyName.Name.ToLowerInvariant();
+			string name = requestedAssemblyName.Name.ToLowerInvariant();
 			if (requestedAssemblyName.CultureInfo != null && !string.IsNullOrEmpty(requestedAssemblyName.CultureInfo.Name)) {
-				text = requestedAssemblyName.CultureInfo.Name + "." + text;
+				name = requestedAssemblyName.CultureInfo.Name + "." + name;
 			}
 			byte[] rawAssembly;
-			using (Stream stream = LoadStream(assemblyNames, text)) {
-				if (stream == null) {
+			using (Stream assemblyStream = LoadStream(assemblyNames, name)) {
+				if (assemblyStream == null) {
 					return null;
 				}
-				rawAssembly = ReadStream(stream);
+				rawAssembly = ReadStream(assemblyStream);
 			}
 			// Symbols are optional and are passed along only when a matching entry exists.
-			using (Stream stream2 = LoadStream(symbolNames, text)) {
-				if (stream2 != null) {
-					byte[] rawSymbols = ReadStream(stream2);
+			using (Stream pdbStream = LoadStream(symbolNames, name)) {
+				if (pdbStream != null) {
+					byte[] rawSymbols = ReadStream(pdbStream);
 					return Assembly.Load(rawAssembly, rawSymbols);
 				}
 			}
@@ -173,15 +173,15 @@ namespace Costura
 			}
 			AssemblyName assemblyName = new AssemblyName(e.Name);
 			Assembly assembly = ReadExistingAssembly(assemblyName);
-			if (assembly != (Assembly)null) {
+			if (assembly != null) {
 				return assembly;
 			}
 			assembly = ReadFromDiskCache(tempBasePath, assemblyName);
-			if (assembly != (Assembly)null) {
+			if (assembly != null) {
 				return assembly;
 			}
 			assembly = ReadFromEmbeddedResources(assemblyNames, symbolNames, assemblyName);
-			if (assembly == (Assembly)null) {
+			if (assembly == null) {
 				lock (nullCacheLock) {
 					// The miss is recorded before the retargetable fallback. A nested resolve for
 					// the same name during Assembly.Load then returns null instead of recursing.
@@ -220,20 +220,20 @@ namespace Costura
 
 		private static string ResourceNameToPath(string lib)
 		{
-			string arg = ((IntPtr.Size == 8) ? "64" : "32");
-			string text = lib;
+			string bitness = ((IntPtr.Size == 8) ? "64" : "32");
+			string name = lib;
 			// Strips "costura32." or "costura64." (10 characters) or "costura." (8 characters),
 			// then ".compressed" (11 characters). For example, "costura64.ekasaefoxcomm.dll"
 			// becomes "64\ekasaefoxcomm.dll".
-			if (lib.StartsWith("costura" + arg + ".")) {
-				text = Path.Combine(arg, lib.Substring(10));
+			if (lib.StartsWith("costura" + bitness + ".")) {
+				name = Path.Combine(bitness, lib.Substring(10));
 			} else if (lib.StartsWith("costura.")) {
-				text = lib.Substring(8);
+				name = lib.Substring(8);
 			}
-			if (text.EndsWith(".compressed")) {
-				text = text.Substring(0, text.Length - 11);
+			if (name.EndsWith(".compressed")) {
+				name = name.Substring(0, name.Length - 11);
 			}
-			return text;
+			return name;
 		}
 
 		private static string CalculateChecksum(string filename)
@@ -241,10 +241,10 @@ namespace Costura
 			// The sharing flags let the hash run while another process holds the file open.
 			using (FileStream fileStream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read | FileShare.Write | FileShare.Delete)) {
 				using (BufferedStream input = new BufferedStream(fileStream)) {
-					using (SHA1CryptoServiceProvider sHA1CryptoServiceProvider = new SHA1CryptoServiceProvider()) {
-						byte[] array = sHA1CryptoServiceProvider.ComputeHash(input);
-						StringBuilder stringBuilder = new StringBuilder(2 * array.Length);
-						foreach (byte b in array) {
+					using (SHA1CryptoServiceProvider sha1 = new SHA1CryptoServiceProvider()) {
+						byte[] hash = sha1.ComputeHash(input);
+						StringBuilder stringBuilder = new StringBuilder(2 * hash.Length);
+						foreach (byte b in hash) {
 							stringBuilder.AppendFormat("{0:X2}", b);
 						}
 						return stringBuilder.ToString();
@@ -255,18 +255,18 @@ namespace Costura
 
 		private static void InternalPreloadUnmanagedLibraries(string tempBasePath, IList<string> libs, Dictionary<string, string> checksums)
 		{
-			string text;
+			string name;
 			foreach (string lib in libs) {
-				text = ResourceNameToPath(lib);
-				string text2 = Path.Combine(tempBasePath, text);
+				name = ResourceNameToPath(lib);
+				string libraryPath = Path.Combine(tempBasePath, name);
 				// A file whose hash differs is deleted and extracted again. Every preload name
 				// needs a checksums entry, or the indexer throws.
-				if (File.Exists(text2) && CalculateChecksum(text2) != checksums[lib]) {
-					File.Delete(text2);
+				if (File.Exists(libraryPath) && CalculateChecksum(libraryPath) != checksums[lib]) {
+					File.Delete(libraryPath);
 				}
-				if (!File.Exists(text2)) {
+				if (!File.Exists(libraryPath)) {
 					using (Stream source = LoadStream(lib)) {
-						using (FileStream destination = File.OpenWrite(text2)) {
+						using (FileStream destination = File.OpenWrite(libraryPath)) {
 							CopyTo(source, destination);
 							continue;
 						}
@@ -278,10 +278,10 @@ namespace Costura
 			SetDllDirectory(tempBasePath);
 			// The previous error mode is saved and restored after the loads.
 			uint uMode = SetErrorMode(32771u);
-			foreach (string lib2 in libs) {
-				text = ResourceNameToPath(lib2);
-				if (text.EndsWith(".dll")) {
-					LoadLibrary(Path.Combine(tempBasePath, text));
+			foreach (string lib in libs) {
+				name = ResourceNameToPath(lib);
+				if (name.EndsWith(".dll")) {
+					LoadLibrary(Path.Combine(tempBasePath, name));
 				}
 			}
 			SetErrorMode(uMode);
@@ -293,24 +293,24 @@ namespace Costura
 			// The named mutex is shared across processes, so only one at a time extracts into the
 			// same folder.
 			using (Mutex mutex = new Mutex(false, name)) {
-				bool flag = false;
+				bool owned = false;
 				try {
 					try {
-						flag = mutex.WaitOne(60000, false);
-						if (!flag) {
+						owned = mutex.WaitOne(60000, false);
+						if (!owned) {
 							// After 60 seconds of waiting this throws and nothing is extracted.
 							throw new TimeoutException("Timeout waiting for exclusive access");
 						}
 					} catch (AbandonedMutexException) {
 						// An abandoned mutex is still owned by this thread, so it must be
 						// released.
-						flag = true;
+						owned = true;
 					}
-					string arg = ((IntPtr.Size == 8) ? "64" : "32");
-					CreateDirectory(Path.Combine(tempBasePath, arg));
+					string bitness = ((IntPtr.Size == 8) ? "64" : "32");
+					CreateDirectory(Path.Combine(tempBasePath, bitness));
 					InternalPreloadUnmanagedLibraries(tempBasePath, libs, checksums);
 				} finally {
-					if (flag) {
+					if (owned) {
 						mutex.ReleaseMutex();
 					}
 				}
@@ -322,12 +322,12 @@ namespace Costura
 			// The exchange makes the body run at most once per process, even with concurrent
 			// callers.
 			if (Interlocked.Exchange(ref isAttached, 1) != 1) {
-				string text = "F8E79CEC2AC8E82965F4B5DC1ED55E48";
+				string hash = "F8E79CEC2AC8E82965F4B5DC1ED55E48";
 				// The same hash names both the folder and the mutex, so processes sharing the
 				// folder also share the lock.
-				tempBasePath = Path.Combine(Path.Combine(Path.GetTempPath(), "Costura"), text);
+				tempBasePath = Path.Combine(Path.Combine(Path.GetTempPath(), "Costura"), hash);
 				List<string> preloadList = ((IntPtr.Size != 8) ? preload32List : preload64List);
-				PreloadUnmanagedLibraries(text, tempBasePath, preloadList, checksums);
+				PreloadUnmanagedLibraries(hash, tempBasePath, preloadList, checksums);
 				// The resolver is hooked only after the native libraries are loaded.
 				AppDomain.CurrentDomain.AssemblyResolve += ResolveAssembly;
 			}
