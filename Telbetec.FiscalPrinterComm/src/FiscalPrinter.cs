@@ -1189,7 +1189,7 @@ namespace Telbetec.FiscalPrinterComm
                 {
                     // Rows are copied one at a time from the locked buffer. The offset assumes
                     // top-down rows, i * stride from Scan0.
-                    System.Runtime.InteropServices.Marshal.Copy((IntPtr)(ptr.ToInt64() + i * datalen), line, 0, datalen);
+                    Marshal.Copy((IntPtr)(ptr.ToInt64() + i * datalen), line, 0, datalen);
                     var arguments = string.Format(efoxFormats, "{0}\t{1}\t", index, i + 1) + GetBitmapLine(line);
                     firstError = SendPrinterCommand("SetBitmap", arguments);
                     // An early return leaves the bitmap locked, but the using block still disposes
