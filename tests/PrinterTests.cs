@@ -9,7 +9,7 @@ using Xunit;
 namespace Telbetec.Tests
 {
     /// <summary>
-    /// Each job of FiscalPrinter against the printer stand-in, whose state lasts the whole run.
+    /// FiscalPrinter used against the printer stand-in, whose state lasts the whole run.
     /// </summary>
     public class PrinterTests
     {
